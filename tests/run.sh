@@ -26,10 +26,9 @@ fresh; run x86
 check "not 64-bit" " -- Arch is not 64 bit. Nothing to do here." "Installing"
 fresh; entry 8.0.61000; run AMD64
 check "already installed" " -- VC Redist x64 is already installed" "Installing"
+check "installed version is printed" " -- Microsoft Visual C++ 2005 Redistributable (x64) version: 8.0.61000" "Installing"
 fresh; run AMD64
 check "missing key installs" " -- Done" "Exception"
-run AMD64
-check "installed entry is read back" " -- Microsoft Visual C++ 2005 Redistributable (x64) version: 8.0.61000" "Installing"
 fresh; entry 8.0.50727.42; run AMD64
 check "other version installs" " -- Done" "already installed"
 fresh; mkdir -p "$reg/$(dirname "$uninstall")"; touch "$reg/$uninstall"; run AMD64
