@@ -2,6 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using System.Diagnostics;
+using System.IO;
 
 namespace VCRedist
 {
@@ -68,9 +69,8 @@ namespace VCRedist
 
             Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo();
-            // Relative path, resolved against the current working directory rather than the
-            // executable's folder.
-            startInfo.FileName = "bin\\x64\\vcredist_x64.EXE";
+            // Relative to the executable's folder, whatever the working directory.
+            startInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin\\x64\\vcredist_x64.EXE");
             startInfo.Arguments = "/q /r:n";
             process.StartInfo = startInfo;
             process.Start();

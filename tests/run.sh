@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the program, then runs it under Mono from stubs/ against a fresh registry folder per case.
+# Builds the program, then runs it under Mono from another folder against a fresh registry folder per case.
 cd "$(dirname "$0")/.." && dotnet build -nologo -v q || exit 1
 passed=0 failed=0
 uninstall=LocalMachine/software/microsoft/windows/currentversion/uninstall
@@ -13,7 +13,8 @@ entry() { # writes the key, with DisplayVersion $1 when given
     [ -n "$1" ] && printf '<value name="DisplayVersion"\ntype="string">%s</value>\n' "$1"
     echo '</values>'; } > "$reg/$key/values.xml"
 }
-run() { out=$(cd stubs && PROCESSOR_ARCHITECTURE=$1 MONO_REGISTRY_PATH=$reg mono ../bin/Debug/net48/Program.exe 2>&1); }
+exe=$PWD/bin/Debug/net48/Program.exe
+run() { out=$(cd "$tmp" && PROCESSOR_ARCHITECTURE=$1 MONO_REGISTRY_PATH=$reg mono "$exe" 2>&1); }
 check() { # name, a line that must be printed, a pattern that must not be
   if grep -qxF -- "$2" <<<"$out" && ! grep -q -- "$3" <<<"$out"; then
     passed=$((passed + 1))
