@@ -30,9 +30,8 @@ namespace VCRedist
                 {
                     if (key != null)
                     {
-                        // A missing DisplayVersion value gives null, so ToString throws and the
-                        // catch below prints it without installing.
-                        object value = key.GetValue(registry_name);
+                        // A missing DisplayVersion value reads as an empty version, which installs.
+                        object value = key.GetValue(registry_name, "");
                         WriteInfo("Microsoft Visual C++ 2005 Redistributable (x64) version: " + value.ToString());
                         // Any version other than exactly "8.0.61000", older or newer, triggers a
                         // reinstall.

@@ -35,7 +35,7 @@ check "other version installs" " -- Done" "already installed"
 fresh; mkdir -p "$reg/$(dirname "$uninstall")"; touch "$reg/$uninstall"; run AMD64
 check "installer fails" " -- Failed to install. Got exitcode: 1" "Done"
 fresh; entry; run AMD64
-check "no DisplayVersion" "System.NullReferenceException: Object reference not set to an instance of an object" "Installing"
+check "no DisplayVersion installs" " -- Done" "Exception"
 
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
