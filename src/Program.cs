@@ -81,6 +81,7 @@ namespace VCRedist
                 process.WaitForExit();
             }
             int code = process.ExitCode;
+            process.Dispose();
 
             if (code == 0)
             {
